@@ -16,7 +16,7 @@ namespace WsnBuild
 			UInt32 crc = 0xFFFFFFFF;
 			foreach ( byte b in buffer )
 			{
-				crc ^= (UInt32)b;
+				crc ^= b;
 				for ( int j = 0 ; j < 8 ; j++ )
 				{
 					if ((crc & 1) != 0)
